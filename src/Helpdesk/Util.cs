@@ -179,7 +179,7 @@ public class Util
         SettingsCookie = P.Request.Cookies["UserSettings"];
         if (SettingsCookie != null)
         {
-            return new NameValueCollection(SettingsCookie.Values);
+            return HttpUtility.ParseQueryString(SettingsCookie.Value);
         }
         else
         {
@@ -191,7 +191,10 @@ public class Util
         HttpCookie SettingsCookie;
         SettingsCookie = new HttpCookie("UserSettings");
         SettingsCookie.Expires = DateTime.Now.AddYears(1);
-        SettingsCookie.Values.Add(Coll); 
+        foreach (string Key in Coll)
+        {
+            SettingsCookie.Values.Add(Key, HttpUtility.UrlEncode(Coll[Key]));
+        }
         P.Response.Cookies.Add(SettingsCookie);  
     }
 
