@@ -54,7 +54,8 @@ public class Util
 
     public static string GetImageUrl(string ImageId, System.Web.UI.Page Page)
     {
-        string AbsURL = Page.Request.Url.AbsoluteUri.Substring(0, Page.Request.Url.AbsoluteUri.LastIndexOf("/") + 1) + GetImageUrl(ImageId);
+        string PageURL = Page.Request.Url.GetLeftPart(UriPartial.Path);
+        string AbsURL = PageURL.Substring(0, PageURL.LastIndexOf("/") + 1) + GetImageUrl(ImageId);
         return AbsURL;
     }
     
