@@ -21,6 +21,14 @@ stubs/bin/SqlServer.exe: stubs/SqlServer.cs
 run: all
 	$(START) wait
 
-test: all
+tests/bin/HelpdeskTests.exe: tests/HelpdeskTests.cs src/Helpdesk/bin/Helpdesk.dll src/Helpdesk/web.config
+	mkdir -p $(@D)
+	cp src/Helpdesk/bin/Helpdesk.dll $(@D)/
+	cp src/Helpdesk/web.config $@.config
+	mcs -out:$@ -r:System.Web -r:System.Data -r:$(@D)/Helpdesk.dll tests/HelpdeskTests.cs
+
+test: all tests/bin/HelpdeskTests.exe
+	$(START) for i in $$(seq 60); do curl -sf -o /dev/null http://127.0.0.1:8080/default.aspx && break; sleep 1; done; \
+	mono tests/bin/HelpdeskTests.exe
 
 .PHONY: all run test
