@@ -17,6 +17,7 @@ using Mono.Data.Sqlite;
 public class SqlServer
 {
     static SqliteConnection Db;
+    const string ServerName = "SqlServer";
     static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
     public static void Main(string[] Args)
@@ -54,11 +55,10 @@ public class SqlServer
                 }
                 else if (Type == 0x10)
                 {
-                    string Name = "SqlServer";
                     Out.Write((byte)0xAD);
-                    Out.Write((ushort)(10 + Name.Length * 2));
+                    Out.Write((ushort)(10 + ServerName.Length * 2));
                     Out.Write(new byte[] { 1, 0x74, 0x00, 0x00, 0x04 });
-                    WriteBVarChar(Out, Name);
+                    WriteBVarChar(Out, ServerName);
                     Out.Write(new byte[] { 11, 0, 0, 0 });
                     Out.Write(new byte[] { 0xE3, 8, 0, 7, 5 });
                     Out.Write(Collation);
@@ -250,12 +250,12 @@ public class SqlServer
         catch (Exception E)
         {
             Out.Write((byte)0xAA);
-            Out.Write((ushort)(4 + 1 + 1 + 2 + E.Message.Length * 2 + 1 + 2 * 9 + 1 + 4));
+            Out.Write((ushort)(4 + 1 + 1 + 2 + E.Message.Length * 2 + 1 + ServerName.Length * 2 + 1 + 4));
             Out.Write(50000);
             Out.Write(new byte[] { 1, 16 });
             Out.Write((ushort)E.Message.Length);
             Out.Write(E.Message.ToCharArray());
-            WriteBVarChar(Out, "SqlServer");
+            WriteBVarChar(Out, ServerName);
             Out.Write((byte)0);
             Out.Write(1);
             WriteDone(Out, 0x02, 0);
