@@ -55,8 +55,7 @@ public class Util
     public static string GetImageUrl(string ImageId, System.Web.UI.Page Page)
     {
         string PageURL = Page.Request.Url.GetLeftPart(UriPartial.Path);
-        string AbsURL = PageURL.Substring(0, PageURL.LastIndexOf("/") + 1) + GetImageUrl(ImageId);
-        return AbsURL;
+        return PageURL.Substring(0, PageURL.LastIndexOf("/") + 1) + GetImageUrl(ImageId);
     }
     
     public static string GetImageUrl(string ImageId)
