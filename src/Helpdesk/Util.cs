@@ -205,7 +205,7 @@ public class Util
         UserInfoCook = P.Request.Cookies["UserInfo"];
         if ((UserInfoCook != null) && (UserInfoCook["UserName"] != null))
         {
-            UserName = (string) UserInfoCook["UserName"];            
+            UserName = UserInfoCook["UserName"];            
         }
         return UserName;
     }
